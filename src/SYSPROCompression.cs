@@ -241,9 +241,9 @@ namespace MelraVio
                         //Create the new decompression stream object to put readable data into
                         GZipStream gzipStream = new GZipStream(compressedStream, CompressionMode.Decompress, true);
                         //Ensure the folder path ends with a separator
-                        if (!FolderPath.EndsWith("\\")) { FolderPath += "\\"; }
+                        if (!FolderPath.EndsWith(Path.DirectorySeparatorChar.ToString())) { FolderPath += Path.DirectorySeparatorChar; }
                         //Get the filename and create the file stream
-                        FileStream uncompressedStream = new FileStream(FolderPath + header.Name.Substring(header.Name.LastIndexOf("\\") + 1), FileMode.Create);
+                        FileStream uncompressedStream = new FileStream(FolderPath + header.Name.Substring(header.Name.LastIndexOf(Path.DirectorySeparatorChar) + 1), FileMode.Create);
                         //Extract compressed bytes as uncompressed bytes, up to the header size
                         int remaining = header.Size;
                         int bytesRead;
@@ -262,7 +262,7 @@ namespace MelraVio
                         compressedStream.Close();
                         compressedStream.Dispose();
                     }
-                    else { throw new Exception("The CRC could not be matched during decompression of file \"" + header.Name.Substring(header.Name.LastIndexOf("\\")+1) + "\""); }
+                    else { throw new Exception("The CRC could not be matched during decompression of file \"" + header.Name.Substring(header.Name.LastIndexOf(Path.DirectorySeparatorChar)+1) + "\""); }
                 }
                 catch (Exception ex) { throw ex; }
             }
