@@ -11,8 +11,21 @@ namespace SYSPROWCFServicesClientLibrary40
 
     public class SYSPROWCFServicesPrimitiveClient
     {
+        /// <summary>
+        /// The address scheme each binding takes, in SYSPROWCFBinding's order
+        /// </summary>
+        private static readonly string[] Schemes = { "net.pipe", "net.tcp", "http", "https" };
+
+        /// <summary>
+        /// Like a WCF channel, refuses an address whose scheme is not the binding's
+        /// </summary>
         public SYSPROWCFServicesPrimitiveClient(string EndpointAddress, SYSPROWCFBinding Binding)
         {
+            int SchemeEnd = EndpointAddress.IndexOf("://");
+            if (SchemeEnd >= 0 && EndpointAddress.Substring(0, SchemeEnd) != Schemes[(int)Binding])
+            {
+                throw new ArgumentException("The address scheme of '" + EndpointAddress + "' is not '" + Schemes[(int)Binding] + "', which the " + Binding + " binding takes");
+            }
         }
 
         /// <summary>
