@@ -20,6 +20,12 @@ namespace MelraVio.Tests
         }
 
         [Fact]
+        public void ToBinaryGivesTheUtf8Bytes()
+        {
+            Assert.Equal(new byte[] { 0x41, 0xC3, 0xA9 }, new SYSPROEncryption().ToBinary("A\u00E9"));
+        }
+
+        [Fact]
         public void EncryptedXmlDocumentDecryptsBackToTheDocument()
         {
             SYSPROEncryption encryption = new SYSPROEncryption();

@@ -125,7 +125,9 @@ namespace MelraVio.Tests
 
                     string Document = Path.Combine(Folder, "document.xml");
                     File.WriteAllText(Document, "<Item>C3</Item>");
-                    Assert.Equal("<Item>C3</Item>", Part(global.SetupAddFileToServer("INVSST", "<Parameters/>", Document), "XmlIn"));
+                    string Added = global.SetupAddFileToServer("INVSST", "<Parameters><Mode>A</Mode></Parameters>", Document);
+                    Assert.Equal("<Item>C3</Item>", Part(Added, "XmlIn"));
+                    Assert.Equal("<Parameters><Mode>A</Mode></Parameters>", Part(Added, "XmlParameters"));
                     string Posted = global.PostFileToServer("SORTOI", "<Parameters/>", Document);
                     Assert.Equal(Route == "ReportingServices" ? "<Item>C3</Item>" : "Done", Route == "ReportingServices" ? Part(Posted, "XmlIn") : Posted);
 
