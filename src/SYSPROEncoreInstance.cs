@@ -239,6 +239,7 @@ namespace MelraVio
                     try
                     {
                         _Utilities = new Encore.UtilitiesClass();
+                        BONameCalledHolder = BusinessObject;
                         ReturnValue = this.CheckExceptions(_Utilities.Run(UserId, BusinessObject, Parameter));
                     }
                     catch (Exception ex)
@@ -289,6 +290,7 @@ namespace MelraVio
                     try
                     {
                         _Query = new Encore.QueryClass();
+                        BONameCalledHolder = String.Empty;
                         ReturnValue = this.CheckExceptions(_Query.Browse(UserId, XmlIn));
                     }
                     catch (Exception ex)
@@ -335,6 +337,7 @@ namespace MelraVio
                     try
                     {
                         _Query = new Encore.QueryClass();
+                        BONameCalledHolder = String.Empty;
                         ReturnValue = this.CheckExceptions(_Query.Fetch(UserId, XmlIn));
                     }
                     catch (Exception ex)
@@ -381,6 +384,7 @@ namespace MelraVio
                     try
                     {
                         _Query = new Encore.QueryClass();
+                        BONameCalledHolder = BusinessObject;
                         ReturnValue = this.CheckExceptions(_Query.Query(UserId, BusinessObject, XmlIn));
                     }
                     catch (Exception ex)
@@ -427,6 +431,7 @@ namespace MelraVio
                     try
                     {
                         _Query = new Encore.QueryClass();
+                        BONameCalledHolder = String.Empty;
                         ReturnValue = this.CheckExceptions(_Query.PreviousKey(UserId, XmlIn));
                     }
                     catch (Exception ex)
@@ -473,6 +478,7 @@ namespace MelraVio
                     try
                     {
                         _Query = new Encore.QueryClass();
+                        BONameCalledHolder = String.Empty;
                         ReturnValue = this.CheckExceptions(_Query.NextKey(UserId, XmlIn));
                     }
                     catch (Exception ex)
@@ -777,6 +783,7 @@ namespace MelraVio
                     try
                     {
                         _Transaction = new Encore.TransactionClass();
+                        BONameCalledHolder = BusinessObject;
                         ReturnValue = this.CheckExceptions(_Transaction.Build(UserId, BusinessObject, XmlIn));
                     }
                     catch (Exception ex)
@@ -819,6 +826,7 @@ namespace MelraVio
                     try
                     {
                         _Transaction = new Encore.TransactionClass();
+                        BONameCalledHolder = BusinessObject;
                         ReturnValue = this.CheckExceptions(_Transaction.Post(UserId, BusinessObject, XmlParameters, XmlIn));
                     }
                     catch (Exception ex)
@@ -904,6 +912,7 @@ namespace MelraVio
                     try
                     {
                         _Transaction = new Encore.TransactionClass();
+                        BONameCalledHolder = BusinessObject;
                         ReturnValue = this.CheckExceptions(_Transaction.Post_Byte(UserId, BusinessObject, XmlParameters, XmlIn));
                     }
                     catch (Exception ex)

@@ -1,6 +1,5 @@
 // Stand-in for the ERP's COM objects (Encore.dll), see README.md. Each ...Class is a COM object to the runtime,
-// so that Marshal.FinalReleaseComObject accepts it; its calls go to the in-process ErpServer.
-using System;
+// so that Marshal.FinalReleaseComObject accepts it (base class in ComObject.il); its calls go to the in-process ErpServer.
 using System.Runtime.InteropServices;
 using System.Text;
 using ErpStandIn;
@@ -50,14 +49,6 @@ namespace Encore
         string Post(string UserId, string BusinessObject, string XmlParameters, string XmlIn);
         object PostW(string UserId, string BusinessObject, string XmlParameters, string XmlIn);
         string Post_Byte(string UserId, string BusinessObject, string XmlParameters, byte[] XmlIn);
-    }
-
-    /// <summary>
-    /// COM identity for the classes below: each new instance gets an IUnknown from the creation callback
-    /// </summary>
-    [ComImport, Guid("6B2E5C1A-3F4D-4E8B-9A17-2C5D8E0F4B31")]
-    public class ComObject
-    {
     }
 
     public class UtilitiesClass : ComObject, Utilities

@@ -39,5 +39,16 @@ namespace MelraVio.Tests
             Assert.Equal("INVQRY", Part(Encoding.UTF8.GetString(encore.QueryQueryW(UserId, "INVQRY", "<Query/>")), "BusinessObject"));
             encore.Logoff(UserId);
         }
+
+        [Fact]
+        public void ThrowExceptionsLetsOnlyCOMGETAnswersThrough()
+        {
+            SYSPROEncoreInstance encore = new SYSPROEncoreInstance { ThrowExceptions = true };
+            string UserId = encore.Logon("ADMIN", "", "A", "", "ENGLISH", "None", "0", "");
+
+            Assert.Contains("<ErrorDescription>", encore.QueryQuery(UserId, "COMGET", "<Query><Key>"));
+            Assert.Throws<Exception>(() => encore.QueryBrowse(UserId, "<Browse><Key>"));
+            encore.Logoff(UserId);
+        }
     }
 }
