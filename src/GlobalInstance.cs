@@ -452,8 +452,7 @@ namespace MelraVio
                 //Reporting Services Mode
                 else if (IsEncoreInternal == ActualInfrastructure.ReportingServices)
                 {
-                    sysproInstance.CallBusinessObjectPost(BusinessObject, XmlIn, XmlParameters, CompanyCode);
-                    return new byte[1];
+                    return System.Text.Encoding.UTF8.GetBytes(sysproInstance.CallBusinessObjectPost(BusinessObject, XmlIn, XmlParameters, CompanyCode));
                 }
                 //WCF Mode
                 else
@@ -721,7 +720,7 @@ namespace MelraVio
                 //Encore Mode -> Post by Encore
                 if (IsEncoreInternal == ActualInfrastructure.Encore)
                 {
-                    encoreInstance.TransactionPostW(UserId, BusinessObject, System.IO.File.ReadAllText(FullPathToLocalFile), XmlIn);
+                    encoreInstance.TransactionPostW(UserId, BusinessObject, XmlIn, System.IO.File.ReadAllText(FullPathToLocalFile));
                     return "Done";
                 }
                 //Reporting Services Mode
@@ -732,7 +731,7 @@ namespace MelraVio
                 //WCF Mode -> Post by WCF
                 else
                 {
-                    wcfInstance.TransactionPostW(UserId, BusinessObject, System.IO.File.ReadAllText(FullPathToLocalFile), XmlIn);
+                    wcfInstance.TransactionPostW(UserId, BusinessObject, XmlIn, System.IO.File.ReadAllText(FullPathToLocalFile));
                     return "Done";
                 }
             }
@@ -762,7 +761,7 @@ namespace MelraVio
                 //Reporting Services Mode
                 else if (IsEncoreInternal == ActualInfrastructure.ReportingServices)
                 {
-                    return sysproInstance.CallBusinessObjectPostFileToServer(BusinessObject, XmlIn, FullPathToLocalFile, CompanyCode);
+                    return sysproInstance.CallBusinessObjectAdd(BusinessObject, System.IO.File.ReadAllText(FullPathToLocalFile), XmlIn, CompanyCode);
                 }
                 //WCF Mode -> Add by WCF
                 else

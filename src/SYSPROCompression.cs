@@ -50,9 +50,10 @@ namespace MelraVio
             //Open Stream to the chosen archive
             try
             {
-                FileStream fileStream = new FileStream(ArchiveFilename, FileMode.Create);
-                foreach (string Filename in Filenames) { CompressionHelper.WriteFileStreamCompressed(fileStream, Filename); }
-                fileStream.Close();
+                using (FileStream fileStream = new FileStream(ArchiveFilename, FileMode.Create))
+                {
+                    foreach (string Filename in Filenames) { CompressionHelper.WriteFileStreamCompressed(fileStream, Filename); }
+                }
             }
             catch (Exception ex) { throw ex; }
         }
@@ -92,12 +93,12 @@ namespace MelraVio
             //Open Stream to the chosen archive to extract
             try
             {
-                //Open the stream
-                FileStream fileStream = new FileStream(ArchiveFilename, FileMode.Open);
-                //Unzip the stream to all the files - saving them to folder
-                CompressionHelper.ExtractAndSaveAllFiles(fileStream, FolderPath);
-                //Close the stream
-                fileStream.Close();
+                //Open the stream, closed when done or failed
+                using (FileStream fileStream = new FileStream(ArchiveFilename, FileMode.Open))
+                {
+                    //Unzip the stream to all the files - saving them to folder
+                    CompressionHelper.ExtractAndSaveAllFiles(fileStream, FolderPath);
+                }
             }
             catch (Exception ex) { throw ex; }
         }
@@ -196,7 +197,7 @@ namespace MelraVio
                     if (!Directory.Exists(FolderPath)) { Directory.CreateDirectory(FolderPath); }
                     //Reset the stream to the beginning
                     CurrentStream.Seek(0, SeekOrigin.Begin);
-                    //Test for Ending of stream (fuzzy)
+                    //Test for Ending of stream
                     bool isEndOfStream = false;
                     while (!isEndOfStream)
                     {
@@ -204,7 +205,7 @@ namespace MelraVio
                         CompressionEntryHeader header = null;
                         //Attempt to pull out header info
                         try { header = new CompressionEntryHeader(CurrentStream); }
-                        catch (Exception) { header = null; isEndOfStream = true; } //End of stream assumed
+                        catch (Exception) when (CurrentStream.Position >= CurrentStream.Length) { header = null; isEndOfStream = true; } //End of stream reached
                         //Extract file header and save
                         if(header != null) { ExtractFile(CurrentStream, header, FolderPath); }
                     }
@@ -243,7 +244,7 @@ namespace MelraVio
                         //Ensure the folder path ends with a separator
                         if (!FolderPath.EndsWith(Path.DirectorySeparatorChar.ToString())) { FolderPath += Path.DirectorySeparatorChar; }
                         //Get the filename and create the file stream
-                        FileStream uncompressedStream = new FileStream(FolderPath + header.Name.Substring(header.Name.LastIndexOf(Path.DirectorySeparatorChar) + 1), FileMode.Create);
+                        FileStream uncompressedStream = new FileStream(FolderPath + Path.GetFileName(header.Name), FileMode.Create);
                         //Extract compressed bytes as uncompressed bytes, up to the header size
                         int remaining = header.Size;
                         int bytesRead;
@@ -445,21 +446,21 @@ namespace MelraVio
             /// Converts a String to an array of bytes
             /// </summary>
             /// <param name="name">The string to convert</param>
-            /// <returns>The ASCII bytes of the string</returns>
+            /// <returns>The UTF-8 bytes of the string</returns>
             private Byte[] ConvertToArray(string name)
             {
-                try { return System.Text.Encoding.ASCII.GetBytes(name); }
+                try { return System.Text.Encoding.UTF8.GetBytes(name); }
                 catch (Exception ex) { throw ex; }
             }
 
             /// <summary>
             /// Converts back an array of bytes to a string
             /// </summary>
-            /// <param name="data">The ASCII bytes to convert</param>
+            /// <param name="data">The UTF-8 bytes to convert</param>
             /// <returns>The decoded string</returns>
             private string ConvertToString(Byte[] data)
             {
-                try { return System.Text.Encoding.ASCII.GetString(data, 0, data.Length); }
+                try { return System.Text.Encoding.UTF8.GetString(data, 0, data.Length); }
                 catch (Exception ex) { throw ex; }
             }
             #endregion
@@ -543,7 +544,7 @@ namespace MelraVio
                     //Write Last Date Modified
                     streamHelper.WriteLeInt32(DosTime, stream);
                     //Process the name length
-                    short length = (short)Name.Length;
+                    short length = (short)ConvertToArray(Name).Length;
                     if ((ushort)length > 0xffff) { throw new System.ArgumentOutOfRangeException(); }
                     streamHelper.WriteLeInt16(length, stream);
                     //Get the name buffer/length and write out

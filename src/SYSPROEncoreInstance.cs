@@ -240,7 +240,9 @@ namespace MelraVio
                     {
                         _Utilities = new Encore.UtilitiesClass();
                         BONameCalledHolder = BusinessObject;
-                        ReturnValue = this.CheckExceptions(_Utilities.Run(UserId, BusinessObject, Parameter));
+                        ReturnValue = _Utilities.Run(UserId, BusinessObject, Parameter);
+                        //A string of length zero is the command's success
+                        if (ReturnValue != string.Empty) { ReturnValue = this.CheckExceptions(ReturnValue); }
                     }
                     catch (Exception ex)
                     {

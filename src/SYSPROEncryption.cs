@@ -89,7 +89,7 @@ namespace MelraVio
             TrippleDESDocumentEncryption TDde = new TrippleDESDocumentEncryption(xmldoc, TDip);
             try 
             {
-                TDde.Encrypt(xmldoc.FirstChild.Name);
+                TDde.Encrypt(xmldoc.DocumentElement.Name);
 		        return TDde.Doc;
             }
             catch (Exception ex)

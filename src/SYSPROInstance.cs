@@ -666,15 +666,15 @@ namespace MelraVio
                 Temp.Append("</FunctionInformation>");
 
                 Temp.Append("<FunctionCredentials>");
-                Temp.Append("<UserName><![CDATA[" + this.NetworkUserName + "]]></UserName>");
-                Temp.Append("<Password><![CDATA[" + this.Password + "]]></Password>");
-                Temp.Append("<CompanyID><![CDATA[" + this.CompanyCode + "]]></CompanyID>");
-                Temp.Append("<CompanyPassword><![CDATA[" + this.CompanyPassword + "]]></CompanyPassword>");
+                Temp.Append("<UserName><![CDATA[{3}]]></UserName>");
+                Temp.Append("<Password><![CDATA[{4}]]></Password>");
+                Temp.Append("<CompanyID><![CDATA[{5}]]></CompanyID>");
+                Temp.Append("<CompanyPassword><![CDATA[{6}]]></CompanyPassword>");
                 Temp.Append("<LanguageCode/>");
                 Temp.Append("<LogLevel/>");
                 Temp.Append("<ServiceAccount/>");
                 Temp.Append("<ExtendedData>");
-                Temp.Append("<Logon><Product>" + this.Product + "</Product><Token>" + this.Token + "</Token></Logon>");
+                Temp.Append("<Logon><Product>{7}</Product><Token>{8}</Token></Logon>");
                 Temp.Append("</ExtendedData>");
                 Temp.Append("</FunctionCredentials>");
 
@@ -689,7 +689,7 @@ namespace MelraVio
                 Temp.Append("<FunctionXMLIn>{1}</FunctionXMLIn></FunctionData></Report>");
 
                 this.BONameCalledHolder = BusinessObjectName;
-                return string.Format(Temp.ToString(), BusinessObjectName, XmlInstance, FunctionMethod);
+                return string.Format(Temp.ToString(), BusinessObjectName, XmlInstance, FunctionMethod, this.NetworkUserName, this.Password, this.CompanyCode, this.CompanyPassword, this.Product, this.Token);
             }
             catch (Exception ex)
             {
@@ -711,15 +711,15 @@ namespace MelraVio
                 Temp.Append("</FunctionInformation>");
 
                 Temp.Append("<FunctionCredentials>");
-                Temp.Append("<UserName><![CDATA[" + this.NetworkUserName + "]]></UserName>");
-                Temp.Append("<Password><![CDATA[" + this.Password + "]]></Password>");
-                Temp.Append("<CompanyID><![CDATA[" + this.CompanyCode + "]]></CompanyID>");
-                Temp.Append("<CompanyPassword><![CDATA[" + this.CompanyPassword + "]]></CompanyPassword>");
+                Temp.Append("<UserName><![CDATA[{4}]]></UserName>");
+                Temp.Append("<Password><![CDATA[{5}]]></Password>");
+                Temp.Append("<CompanyID><![CDATA[{6}]]></CompanyID>");
+                Temp.Append("<CompanyPassword><![CDATA[{7}]]></CompanyPassword>");
                 Temp.Append("<LanguageCode/>");
                 Temp.Append("<LogLevel/>");
                 Temp.Append("<ServiceAccount/>");
                 Temp.Append("<ExtendedData>");
-                Temp.Append("<Logon><Product>" + this.Product + "</Product><Token>" + this.Token + "</Token></Logon>");
+                Temp.Append("<Logon><Product>{8}</Product><Token>{9}</Token></Logon>");
                 Temp.Append("</ExtendedData>");
                 Temp.Append("</FunctionCredentials>");
 
@@ -734,7 +734,7 @@ namespace MelraVio
                 Temp.Append("<FunctionXMLIn>{1}</FunctionXMLIn></FunctionData></Report>");
 
                 this.BONameCalledHolder = BusinessObjectName;
-                return string.Format(Temp.ToString(), BusinessObjectName, XmlInstance, XmlParameterInstance, FunctionMethod);
+                return string.Format(Temp.ToString(), BusinessObjectName, XmlInstance, XmlParameterInstance, FunctionMethod, this.NetworkUserName, this.Password, this.CompanyCode, this.CompanyPassword, this.Product, this.Token);
             }
             catch (Exception ex)
             {

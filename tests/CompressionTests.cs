@@ -34,7 +34,7 @@ namespace MelraVio.Tests
             byte[] large = new byte[200000];
             new Random(7).NextBytes(large);
             SYSPROCompression compression = new SYSPROCompression();
-            compression.AddFile(WriteFile("order.xml", text));
+            compression.AddFile(WriteFile("order-\u00E9.xml", text));
             compression.AddFile(WriteFile("large.bin", large));
 
             string archive = Path.Combine(folder, "files.arc");
@@ -44,8 +44,8 @@ namespace MelraVio.Tests
 
             foreach (string output in new[] { "fromfile", "frombytes" })
             {
-                Assert.Equal(new[] { "large.bin", "order.xml" }, Directory.GetFiles(Path.Combine(folder, output)).Select(Path.GetFileName).OrderBy(name => name));
-                Assert.Equal(text, File.ReadAllBytes(Path.Combine(folder, output, "order.xml")));
+                Assert.Equal(new[] { "large.bin", "order-\u00E9.xml" }, Directory.GetFiles(Path.Combine(folder, output)).Select(Path.GetFileName).OrderBy(name => name));
+                Assert.Equal(text, File.ReadAllBytes(Path.Combine(folder, output, "order-\u00E9.xml")));
                 Assert.Equal(large, File.ReadAllBytes(Path.Combine(folder, output, "large.bin")));
             }
         }

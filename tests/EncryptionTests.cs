@@ -29,15 +29,18 @@ namespace MelraVio.Tests
         public void EncryptedXmlDocumentDecryptsBackToTheDocument()
         {
             SYSPROEncryption encryption = new SYSPROEncryption();
-            XmlDocument doc = new XmlDocument();
-            doc.LoadXml("<Order><Customer>0000001</Customer><Quantity>3</Quantity></Order>");
-            string original = doc.OuterXml;
+            foreach (string xml in new[] { "", "<?xml version=\"1.0\"?><!-- order -->" })
+            {
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml(xml + "<Order><Customer>0000001</Customer><Quantity>3</Quantity></Order>");
+                string original = doc.OuterXml;
 
-            XmlDocument encrypted = encryption.EncryptXMLDocument(doc);
-            Assert.Equal("EncryptedData", encrypted.DocumentElement.LocalName);
-            Assert.DoesNotContain("0000001", encrypted.OuterXml);
+                XmlDocument encrypted = encryption.EncryptXMLDocument(doc);
+                Assert.Equal("EncryptedData", encrypted.DocumentElement.LocalName);
+                Assert.DoesNotContain("0000001", encrypted.OuterXml);
 
-            Assert.Equal(original, encryption.DecryptXMLDocument(encrypted).OuterXml);
+                Assert.Equal(original, encryption.DecryptXMLDocument(encrypted).OuterXml);
+            }
         }
 
         [Fact]

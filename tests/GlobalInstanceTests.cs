@@ -70,15 +70,14 @@ namespace MelraVio.Tests
                 Assert.Equal("<Build><Order>100</Order></Build>", Part(Answer, "XmlIn"));
 
                 byte[] Bytes = global.PostW("SORTOI", "<Parameters/>", "<Orders><Order>7</Order></Orders>");
+                Assert.Equal("<Orders><Order>7</Order></Orders>", Part(Encoding.UTF8.GetString(Bytes), "XmlIn"));
                 byte[] XmlIn = Encoding.UTF8.GetBytes("<Orders><Order>8</Order></Orders>");
                 if (Route == "ReportingServices")
                 {
-                    Assert.Equal(new byte[1], Bytes);
                     Assert.Contains("not supported", Assert.Throws<Exception>(() => global.PostW_Byte("SORTOI", "<Parameters/>", XmlIn)).Message);
                 }
                 else
                 {
-                    Assert.Equal("<Orders><Order>7</Order></Orders>", Part(Encoding.UTF8.GetString(Bytes), "XmlIn"));
                     Assert.Equal("<Orders><Order>8</Order></Orders>", Part(global.PostW_Byte("SORTOI", "<Parameters/>", XmlIn), "XmlIn"));
                 }
             }
@@ -126,6 +125,7 @@ namespace MelraVio.Tests
                     string Document = Path.Combine(Folder, "document.xml");
                     File.WriteAllText(Document, "<Item>C3</Item>");
                     string Added = global.SetupAddFileToServer("INVSST", "<Parameters><Mode>A</Mode></Parameters>", Document);
+                    Assert.Equal("Add", Part(Added, "Method"));
                     Assert.Equal("<Item>C3</Item>", Part(Added, "XmlIn"));
                     Assert.Equal("<Parameters><Mode>A</Mode></Parameters>", Part(Added, "XmlParameters"));
                     string Posted = global.PostFileToServer("SORTOI", "<Parameters/>", Document);

@@ -63,6 +63,10 @@ namespace MelraVio.Tests
             }
             Assert.Equal("<P />", Part(instance.CallBusinessObjectPost("SORTOI", "<Post/>", "<P/>"), "XmlParameters"));
 
+            instance.SetOperatorDetails("ADMIN", "AD{1}", "pass}word{", "A", "", "", "{Token}");
+            Assert.Equal("AD{1}", Part(instance.CallBusinessObjectQuery("INVQRY", "<Query/>"), "Operator"));
+            Assert.Equal("AD{1}", Part(instance.CallBusinessObjectPost("SORTOI", "<Post/>", "<P/>"), "Operator"));
+
             string Local = Path.GetTempFileName();
             try
             {
