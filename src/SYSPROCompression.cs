@@ -543,12 +543,11 @@ namespace MelraVio
                     streamHelper.WriteBytes(CRC, stream);
                     //Write Last Date Modified
                     streamHelper.WriteLeInt32(DosTime, stream);
-                    //Process the name length
-                    short length = (short)ConvertToArray(Name).Length;
+                    //Get the name buffer, process its length and write out
+                    byte[] nameBuffer = ConvertToArray(Name);
+                    short length = (short)nameBuffer.Length;
                     if ((ushort)length > 0xffff) { throw new System.ArgumentOutOfRangeException(); }
                     streamHelper.WriteLeInt16(length, stream);
-                    //Get the name buffer/length and write out
-                    byte[] nameBuffer = ConvertToArray(Name);
                     stream.Write(nameBuffer, 0, nameBuffer.Length);
                 }
                 catch (Exception ex) { throw ex; }
