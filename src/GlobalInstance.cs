@@ -10,7 +10,7 @@ namespace MelraVio
         /// <summary>
         /// Variable refrences the internal mode that SYSPROInstance Librray uses
         /// </summary>
-        private ActualInfrastructure IsEncoreInternal;
+        private ActualInfrastructure InfrastructureInUse;
 
         /// <summary>
         /// Internal reference to the Encore Instance
@@ -37,15 +37,15 @@ namespace MelraVio
             set
             {
                 //If Encore Mode Set Throw Exception Flag
-                if (IsEncoreInternal == ActualInfrastructure.Encore)
+                if (InfrastructureInUse == ActualInfrastructure.Encore)
                 {
                     this.encoreInstance.ThrowExceptions = value;
                 }
-                else if (IsEncoreInternal == ActualInfrastructure.ReportingServices)
+                else if (InfrastructureInUse == ActualInfrastructure.ReportingServices)
                 {
                     this.sysproInstance.ThrowExceptions = value;
                 }
-                else if (IsEncoreInternal == ActualInfrastructure.WCF)
+                else if (InfrastructureInUse == ActualInfrastructure.WCF)
                 {
                     this.wcfInstance.ThrowExceptions = value;
                 }//Endif
@@ -137,7 +137,7 @@ namespace MelraVio
                 //Format the BaseDir
                 if (!string.IsNullOrEmpty(BaseDir) && BaseDir.Length > 1) { BaseDir = BaseDir.ToUpper().Replace("INSTANCE", ""); }
                 //Get Workflow Config in the constructor
-                GetWorkflowIsEncore(BaseDir);
+                SetupWorkflowInfrastructure(BaseDir);
             }
             catch (Exception ex)
             {
@@ -149,12 +149,12 @@ namespace MelraVio
         /// <summary>
         /// This constructor will run as Reporting Services
         /// </summary>
-        /// <param name="TargetInstanceFolder">The BaseDir of the SYSPRO Instance</param>
-        /// <param name="impwrk"><impwrk>The implementation Parameter of the SYSPRO.INI File</impwrk></param>
-        /// <param name="impact"><impact>The implementation Parameter of the SYSPRO.INI File</impact></param>
-        /// <param name="port">The SYSPRO Port to be used default port is 2005</param>
-        /// <param name="ip">The SYSPRO IP defined for the SYSPRO port (Defult is 127.0.0.1)</param>
-        /// <param name="host">The SYSPRO Host to be used (Default is Localhost)</param>
+        /// <param name="BaseDir">The BaseDir of the SYSPRO Instance</param>
+        /// <param name="Impwrk"><impwrk>The implementation Parameter of the SYSPRO.INI File</impwrk></param>
+        /// <param name="Impact"><impact>The implementation Parameter of the SYSPRO.INI File</impact></param>
+        /// <param name="Port">The SYSPRO Port to be used default port is 2005</param>
+        /// <param name="Ip">The SYSPRO IP defined for the SYSPRO port (Defult is 127.0.0.1)</param>
+        /// <param name="Host">The SYSPRO Host to be used (Default is Localhost)</param>
         /// <param name="Product">Encore/Workflow Product for Logon</param>
         /// <param name="Token">Encore/Workflow Token for Logon</param>
         public GlobalInstance(string BaseDir, string Impwrk, string Impact, string Port, string Ip, string Host, string Product, string Token)
@@ -162,7 +162,7 @@ namespace MelraVio
             try
             {
                 this.InfrastructureSelected = SYSPROInfrastructure.ReportingServices;
-                IsEncoreInternal = ActualInfrastructure.ReportingServices;
+                InfrastructureInUse = ActualInfrastructure.ReportingServices;
                 //Set main paramters
                 this.Product = Product;
                 this.Token = Token;
@@ -190,7 +190,7 @@ namespace MelraVio
             try
             {
                 this.InfrastructureSelected = SYSPROInfrastructure.Encore;
-                IsEncoreInternal = ActualInfrastructure.Encore;
+                InfrastructureInUse = ActualInfrastructure.Encore;
                 //Set main paramters
                 this.LanguageCode = LanguageCode;
                 this.LogLevel = LogLevel;
@@ -210,37 +210,37 @@ namespace MelraVio
         /// Sets up the SYSPRO Instance based on the config values, also checks for the Encore Flag
         /// </summary>
         /// <param name="BaseDir">The BaseDir of the SYSPRO Instance</param>
-        private void GetWorkflowIsEncore(string BaseDir)
+        private void SetupWorkflowInfrastructure(string BaseDir)
         {
             try
             {
                 string ip   = ConfigurationManager.AppSettings["ip"];
                 string host = ConfigurationManager.AppSettings["host"];
-                string port = ConfigurationManager.AppSettings["usewcf"];
+                string wcfAddress = ConfigurationManager.AppSettings["usewcf"];
                 //Workflow Mode -> WCF Mode
-                if (!string.IsNullOrEmpty(port))
+                if (!string.IsNullOrEmpty(wcfAddress))
                 {
                     //Set to use WCF Service
-                    IsEncoreInternal = ActualInfrastructure.WCF;
+                    InfrastructureInUse = ActualInfrastructure.WCF;
                     //Set the params
                     XmlIn = "<Logon><DisconnectSQLPostLogon>Y</DisconnectSQLPostLogon>" +
                             "<Product>" + Product + "</Product><Token>" + Token + "</Token></Logon>";
                     EncoreInstance = BaseDir; 
                     
                     SYSPROWCFBinding binding;
-                    if (port.StartsWith("net.pipe://"))
+                    if (wcfAddress.StartsWith("net.pipe://"))
                     {
                         binding = SYSPROWCFBinding.NamedPipe;
                     }
-                    else if (port.StartsWith("net.tcp://"))
+                    else if (wcfAddress.StartsWith("net.tcp://"))
                     {
                         binding = SYSPROWCFBinding.TCP;
                     }
-                    else if (port.StartsWith("http://"))
+                    else if (wcfAddress.StartsWith("http://"))
                     {
                         binding = SYSPROWCFBinding.WSHttp;
                     }
-                    else if (port.StartsWith("https://"))
+                    else if (wcfAddress.StartsWith("https://"))
                     {
                         binding = SYSPROWCFBinding.Secure;
                     }
@@ -249,13 +249,13 @@ namespace MelraVio
                         binding = SYSPROWCFBinding.TCP;
                     }//Endif
                     //Create instance using the wcf connection
-                    wcfInstance = new SYSPROWCFServicesClientLibrary40.SYSPROWCFServicesPrimitiveClient(port, binding);
+                    wcfInstance = new SYSPROWCFServicesClientLibrary40.SYSPROWCFServicesPrimitiveClient(wcfAddress, binding);
                 }
                 //Encore Mode
                 else if (string.IsNullOrEmpty(ip) && string.IsNullOrEmpty(host))
                 {
                     //Set to use encore services
-                    IsEncoreInternal = ActualInfrastructure.Encore;
+                    InfrastructureInUse = ActualInfrastructure.Encore;
                     //Set the params
                     XmlIn = "<Logon><DisconnectSQLPostLogon>Y</DisconnectSQLPostLogon>" +
                             "<Product>" + Product + "</Product><Token>" + Token + "</Token></Logon>";
@@ -265,7 +265,7 @@ namespace MelraVio
                 else
                 {
                     //Set to use RS Services SYSPROPrimativeServices
-                    IsEncoreInternal = ActualInfrastructure.ReportingServices;
+                    InfrastructureInUse = ActualInfrastructure.ReportingServices;
                     //Create instance
                     sysproInstance = new SYSPROInstance(BaseDir, ConfigurationManager.AppSettings["impwrk"], ConfigurationManager.AppSettings["impact"],
                                                         ConfigurationManager.AppSettings["port"], ip, host);                    
@@ -307,19 +307,19 @@ namespace MelraVio
                 this.CompanyCode = CompanyCode;
                 this.CompanyPassword = CompanyPassword;
                 //Reporting Services Mode -> Seed userid with null
-                if (IsEncoreInternal == ActualInfrastructure.ReportingServices)
+                if (InfrastructureInUse == ActualInfrastructure.ReportingServices)
                 {
                     //Set the Operator Details - Always throw exceptions
                     sysproInstance.SetOperatorDetails(OperatorCode, NetworkUserName, Password, CompanyCode, CompanyPassword, Product, Token);
                 }
                 //Encore Mode -> Authenticate Logon by Getting User ID
-                else if (IsEncoreInternal == ActualInfrastructure.Encore)
+                else if (InfrastructureInUse == ActualInfrastructure.Encore)
                 {
                     //Encore Login bypsses System Activity Monitor (SAM)
                     UserId = encoreInstance.Logon(this.NetworkUserName, this.Password, this.CompanyCode, this.CompanyPassword, LanguageCode, LogLevel, EncoreInstance, XmlIn);
                 }
                 //WCF Mode -> Authenticate Logon by Getting User ID
-                else if (IsEncoreInternal == ActualInfrastructure.WCF)
+                else if (InfrastructureInUse == ActualInfrastructure.WCF)
                 {
                     //WCF Login connect to the system activity monitor (SAM)
                     UserId = wcfInstance.Logon(this.NetworkUserName, this.Password, this.CompanyCode, this.CompanyPassword, LanguageCode, LogLevel, EncoreInstance, XmlIn);
@@ -343,12 +343,12 @@ namespace MelraVio
             try
             {
                 //Encore Mode -> Query By Encore 
-                if (IsEncoreInternal == ActualInfrastructure.Encore)
+                if (InfrastructureInUse == ActualInfrastructure.Encore)
                 {
                     return encoreInstance.QueryQuery(UserId, BusinessObject, XmlIn);
                 }
                 //Reporting Services Mode
-                else if (IsEncoreInternal == ActualInfrastructure.ReportingServices)
+                else if (InfrastructureInUse == ActualInfrastructure.ReportingServices)
                 {
                     return sysproInstance.CallBusinessObjectQuery(BusinessObject, XmlIn, CompanyCode);
                 }
@@ -377,12 +377,12 @@ namespace MelraVio
             try
             {
                 //Encore Mode -> Post By Encore
-                if (IsEncoreInternal == ActualInfrastructure.Encore)
+                if (InfrastructureInUse == ActualInfrastructure.Encore)
                 {
                     return encoreInstance.TransactionPost(UserId, BusinessObject, XmlParameters, XmlIn);
                 }
                 //Reporting Services Mode
-                else if (IsEncoreInternal == ActualInfrastructure.ReportingServices)
+                else if (InfrastructureInUse == ActualInfrastructure.ReportingServices)
                 {
                     return sysproInstance.CallBusinessObjectPost(BusinessObject, XmlIn, XmlParameters, CompanyCode);
                 }
@@ -411,12 +411,12 @@ namespace MelraVio
             try
             {
                 //Encore Mode -> Post By Encore
-                if (IsEncoreInternal == ActualInfrastructure.Encore)
+                if (InfrastructureInUse == ActualInfrastructure.Encore)
                 {
                     return encoreInstance.TransactionPostW_Byte(UserId, BusinessObject, XmlParameters, XmlIn);
                 }
                 //Reporting Services Mode
-                else if (IsEncoreInternal == ActualInfrastructure.ReportingServices)
+                else if (InfrastructureInUse == ActualInfrastructure.ReportingServices)
                 {
                     throw new Exception("PostW_Byte is not supported when running the SYSPRO WCF Service in Reporting Services Mode.");
                 }
@@ -445,12 +445,12 @@ namespace MelraVio
             try
             {
                 //Encore Mode -> Post By Encore
-                if (IsEncoreInternal == ActualInfrastructure.Encore)
+                if (InfrastructureInUse == ActualInfrastructure.Encore)
                 {
                     return encoreInstance.TransactionPostW(UserId, BusinessObject, XmlParameters, XmlIn);
                 }
                 //Reporting Services Mode
-                else if (IsEncoreInternal == ActualInfrastructure.ReportingServices)
+                else if (InfrastructureInUse == ActualInfrastructure.ReportingServices)
                 {
                     return System.Text.Encoding.UTF8.GetBytes(sysproInstance.CallBusinessObjectPost(BusinessObject, XmlIn, XmlParameters, CompanyCode));
                 }
@@ -478,12 +478,12 @@ namespace MelraVio
             try
             {
                 //Encore Mode -> Post By Encore
-                if (IsEncoreInternal == ActualInfrastructure.Encore)
+                if (InfrastructureInUse == ActualInfrastructure.Encore)
                 {
                     return encoreInstance.TransactionBuild(UserId, BusinessObject, XmlIn);
                 }
                 //Reporting Services Mode
-                else if (IsEncoreInternal == ActualInfrastructure.ReportingServices)
+                else if (InfrastructureInUse == ActualInfrastructure.ReportingServices)
                 {
                     return sysproInstance.CallBusinessObjectBuild(BusinessObject, XmlIn, CompanyCode);
                 }
@@ -512,12 +512,12 @@ namespace MelraVio
             try
             {
                 //Encore Mode -> Post By Encore
-                if (IsEncoreInternal == ActualInfrastructure.Encore)
+                if (InfrastructureInUse == ActualInfrastructure.Encore)
                 {
                     return encoreInstance.SetupUpdate(UserId, BusinessObject, XmlParameters, XmlIn);
                 }
                 //Reporting Services Mode
-                else if (IsEncoreInternal == ActualInfrastructure.ReportingServices)
+                else if (InfrastructureInUse == ActualInfrastructure.ReportingServices)
                 {
                     return sysproInstance.CallBusinessObjectUpdate(BusinessObject, XmlIn, XmlParameters, CompanyCode);
                 }
@@ -546,12 +546,12 @@ namespace MelraVio
             try
             {
                 //Encore Mode -> Post By Encore
-                if (IsEncoreInternal == ActualInfrastructure.Encore)
+                if (InfrastructureInUse == ActualInfrastructure.Encore)
                 {
                     return encoreInstance.SetupAdd(UserId, BusinessObject, XmlParameters, XmlIn);
                 }
                 //Reporting Services Mode
-                else if (IsEncoreInternal == ActualInfrastructure.ReportingServices)
+                else if (InfrastructureInUse == ActualInfrastructure.ReportingServices)
                 {
                     return sysproInstance.CallBusinessObjectAdd(BusinessObject, XmlIn, XmlParameters, CompanyCode);
                 }
@@ -580,12 +580,12 @@ namespace MelraVio
             try
             {
                 //Encore Mode -> Post By Encore
-                if (IsEncoreInternal == ActualInfrastructure.Encore)
+                if (InfrastructureInUse == ActualInfrastructure.Encore)
                 {
                     return encoreInstance.SetupUpdateW(UserId, BusinessObject, XmlParameters, XmlIn);
                 }
                 //Reporting Services Mode
-                else if (IsEncoreInternal == ActualInfrastructure.ReportingServices)
+                else if (InfrastructureInUse == ActualInfrastructure.ReportingServices)
                 {
                     throw new Exception("UpdateW is not supported when running the SYSPRO WCF Service in Reporting Services Mode.");
                 }
@@ -614,12 +614,12 @@ namespace MelraVio
             try
             {
                 //Encore Mode -> Post By Encore
-                if (IsEncoreInternal == ActualInfrastructure.Encore)
+                if (InfrastructureInUse == ActualInfrastructure.Encore)
                 {
                     return encoreInstance.SetupAddW(UserId, BusinessObject, XmlParameters, XmlIn);
                 }
                 //Reporting Services Mode
-                else if (IsEncoreInternal == ActualInfrastructure.ReportingServices)
+                else if (InfrastructureInUse == ActualInfrastructure.ReportingServices)
                 {
                     throw new Exception("AddW is not supported when running the SYSPRO WCF Service in Reporting Services Mode.");
                 }
@@ -648,12 +648,12 @@ namespace MelraVio
             try
             {
                 //Encore Mode -> Post By Encore
-                if (IsEncoreInternal == ActualInfrastructure.Encore)
+                if (InfrastructureInUse == ActualInfrastructure.Encore)
                 {
                     return encoreInstance.SetupDelete(UserId, BusinessObject, XmlParameters, XmlIn);
                 }
                 //Reporting Services Mode
-                else if (IsEncoreInternal == ActualInfrastructure.ReportingServices)
+                else if (InfrastructureInUse == ActualInfrastructure.ReportingServices)
                 {
                     return sysproInstance.CallBusinessObjectDelete(BusinessObject, XmlIn, XmlParameters, CompanyCode);
                 }
@@ -682,13 +682,13 @@ namespace MelraVio
             try
             {
                 //Encore Mode -> Query By Encore Then write to the client (as this is local anyway)
-                if (IsEncoreInternal == ActualInfrastructure.Encore)
+                if (InfrastructureInUse == ActualInfrastructure.Encore)
                 {
                     System.IO.File.WriteAllBytes(FullPathToLocalFile, encoreInstance.QueryQueryW(UserId, BusinessObject, XmlIn));
                     return "Done";
                 }
                 //Reporting Services Mode
-                else if (IsEncoreInternal == ActualInfrastructure.ReportingServices)
+                else if (InfrastructureInUse == ActualInfrastructure.ReportingServices)
                 {
                     return sysproInstance.CallBusinessObjectQueryFileToClient(BusinessObject, XmlIn, FullPathToLocalFile, CompanyCode);
                 }
@@ -718,13 +718,13 @@ namespace MelraVio
             try
             {
                 //Encore Mode -> Post by Encore
-                if (IsEncoreInternal == ActualInfrastructure.Encore)
+                if (InfrastructureInUse == ActualInfrastructure.Encore)
                 {
                     encoreInstance.TransactionPostW(UserId, BusinessObject, XmlIn, System.IO.File.ReadAllText(FullPathToLocalFile));
                     return "Done";
                 }
                 //Reporting Services Mode
-                else if (IsEncoreInternal == ActualInfrastructure.ReportingServices)
+                else if (InfrastructureInUse == ActualInfrastructure.ReportingServices)
                 {
                     return sysproInstance.CallBusinessObjectPostFileToServer(BusinessObject, XmlIn, FullPathToLocalFile, CompanyCode);
                 }
@@ -754,12 +754,12 @@ namespace MelraVio
             try
             {
                 //Encore Mode -> Add by Encore
-                if (IsEncoreInternal == ActualInfrastructure.Encore)
+                if (InfrastructureInUse == ActualInfrastructure.Encore)
                 {
                     return encoreInstance.SetupAddW(UserId, BusinessObject, XmlIn, System.IO.File.ReadAllBytes(FullPathToLocalFile));
                 }
                 //Reporting Services Mode
-                else if (IsEncoreInternal == ActualInfrastructure.ReportingServices)
+                else if (InfrastructureInUse == ActualInfrastructure.ReportingServices)
                 {
                     return sysproInstance.CallBusinessObjectAdd(BusinessObject, System.IO.File.ReadAllText(FullPathToLocalFile), XmlIn, CompanyCode);
                 }
@@ -894,13 +894,13 @@ namespace MelraVio
             try
             {
                 //Encore Mode
-                if (IsEncoreInternal == ActualInfrastructure.Encore)
+                if (InfrastructureInUse == ActualInfrastructure.Encore)
                 {
                     encoreInstance.Logoff(UserId);
                     encoreInstance = null;
                 }
                 //Reporting Services Mode
-                else if (IsEncoreInternal == ActualInfrastructure.ReportingServices)
+                else if (InfrastructureInUse == ActualInfrastructure.ReportingServices)
                 {
                     sysproInstance.DisposeSYSPROInstance();
                     sysproInstance = null;

@@ -190,7 +190,7 @@ namespace MelraVio.Tests
                     {
                         global.SetOperatorDetails("ADMIN", "", "", "A", "");
                         Assert.Equal("Query", Part(global.Query("INVQRY", "<Query/>"), "Method"));
-                        FieldInfo Route = typeof(GlobalInstance).GetField("IsEncoreInternal", BindingFlags.NonPublic | BindingFlags.Instance);
+                        FieldInfo Route = typeof(GlobalInstance).GetField("InfrastructureInUse", BindingFlags.NonPublic | BindingFlags.Instance);
                         AppDomain.CurrentDomain.SetData("Route", Route.GetValue(global));
                     }
                 });
