@@ -51,14 +51,13 @@ namespace MelraVio
                 {
                     return null;
                 }
-                var key1 = Registry.LocalMachine.OpenSubKey(@"Software\SYSPRO\e.net solutions");
-                int r = key1.ValueCount;
+                var key = Registry.LocalMachine.OpenSubKey(@"Software\SYSPRO\e.net solutions");
                 var keyName = "BaseDir" + this.BaseDir;
-                if ((this.BaseDir == "0") && (key1.GetValue(keyName) == null))
+                if ((this.BaseDir == "0") && (key.GetValue(keyName) == null))
                 {
                     keyName = "BaseDir";
                 }
-                return key1.GetValue(keyName) as string;
+                return key.GetValue(keyName) as string;
             }
         }
 
@@ -834,20 +833,19 @@ namespace MelraVio
                 }
 
                 string NewBaseDirPath = string.Empty;
-                var key1 = Registry.LocalMachine.OpenSubKey(@"Software\SYSPRO\e.net solutions");
+                var key = Registry.LocalMachine.OpenSubKey(@"Software\SYSPRO\e.net solutions");
 
-                if (key1 == null)
+                if (key == null)
                 {
                     throw new InvalidProgramException("SYSPRO Instance Library is unable to find a valid BaseDir entry in the registry.");                    
                 }
 
-                string[] ValueNames = new string[key1.ValueCount];
-                ValueNames = key1.GetValueNames();
+                string[] ValueNames = key.GetValueNames();
 
                 bool IsValid = false;
                 foreach (string CurrentValueName in ValueNames)
                 {
-                    if ((CurrentValueName.Length >= 7) && (CurrentValueName.Substring(0, 7).ToUpper() == "BASEDIR") && (key1.GetValue(CurrentValueName).ToString().ToUpper() == CurrentBaseDirPath.ToUpper()))
+                    if ((CurrentValueName.Length >= 7) && (CurrentValueName.Substring(0, 7).ToUpper() == "BASEDIR") && (key.GetValue(CurrentValueName).ToString().ToUpper() == CurrentBaseDirPath.ToUpper()))
                     {
                         IsValid = true;
                         if (CurrentValueName.Length == 7)
