@@ -25,7 +25,7 @@ namespace MelraVio
                     TDip.IV = SYSPROKeys.SYSDESIV;
 			       TrippleDESDocumentEncryption TDde = new TrippleDESDocumentEncryption(tempDoc, TDip);
 			       TDde.Encrypt("SysproSecrets");
-			       XmlNodeList tNodeList = TDde.DocValue.GetElementsByTagName("CipherValue");
+			       XmlNodeList tNodeList = TDde.Doc.GetElementsByTagName("CipherValue");
 			       TDde.Clear();
 			       TDde.Dispose();
 			       return tNodeList.Item(0).InnerXml;
@@ -64,7 +64,7 @@ namespace MelraVio
 		        try 
                 {
 			        TDde.Decrypt();
-			       return TDde.DocValue.SelectSingleNode("SysproSecrets").InnerXml;
+			       return TDde.Doc.SelectSingleNode("SysproSecrets").InnerXml;
 		        }
                 catch (Exception ex)
                 {

@@ -18,11 +18,6 @@ namespace MelraVio
         /// </summary>
         public XmlDocument Doc { get; private set; }
 
-        /// <summary>
-        /// The document being encrypted or decrypted
-        /// </summary>
-        public XmlDocument DocValue { get { return this.Doc; } }
-
         public TrippleDESDocumentEncryption(XmlDocument Doc, TripleDESCryptoServiceProvider Key)
         {
             this.Doc = Doc;
