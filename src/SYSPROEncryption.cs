@@ -133,9 +133,7 @@ namespace MelraVio
         {
             try
             {
-                UTF8Encoding UEnc = (UTF8Encoding)Encoding.GetEncoding("UTF-8");
-                byte[] Utf8Bytes = UEnc.GetBytes(InputStr);
-                return Utf8Bytes;
+                return Encoding.GetEncoding("UTF-8").GetBytes(InputStr);
             }
             catch (Exception ex)
             {
