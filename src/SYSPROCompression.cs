@@ -171,7 +171,7 @@ namespace MelraVio
                     header.CRC = md5.ComputeHash(newFile);
                     //Update the header block for CRC and Length
                     stream.Seek(header.Offset, SeekOrigin.Begin);
-                    streamHelper.WriteLeInt32((Int32)header.CompressedSize, stream);
+                    streamHelper.WriteLeInt32(header.CompressedSize, stream);
                     streamHelper.WriteBytes(header.CRC, stream);
                     //Clear offset
                     header.Offset = -1;
@@ -512,8 +512,7 @@ namespace MelraVio
                     byte[] name = new byte[length];
                     streamHelper.ReadBuf(name, length, stream);
                     if (compressedSize < 0 || compressedSize > stream.Length - stream.Position) { throw new Exception("Error reading Zip Header"); }
-                    string me = ConvertToString(name);
-                    Name = me;
+                    Name = ConvertToString(name);
                     DosTime = dosTime;
                     CRC = crc;
                     CompressedSize = compressedSize;
