@@ -981,10 +981,6 @@ namespace MelraVio
 
                 if (!string.IsNullOrEmpty(XmlFromBusinessObject))
                 {
-                    if (!this.ThrowExceptions)
-                    {
-                        return XmlFromBusinessObject;
-                    }
                     if (XmlFromBusinessObject.Contains("ErrorDescription"))
                     {
                         XmlDocument xmlDoc = new XmlDocument();
