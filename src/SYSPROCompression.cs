@@ -263,7 +263,7 @@ namespace MelraVio
                         compressedStream.Close();
                         compressedStream.Dispose();
                     }
-                    else { throw new Exception("The CRC could not be matched during decompression of file \"" + header.Name.Substring(header.Name.LastIndexOf(Path.DirectorySeparatorChar)+1) + "\""); }
+                    else { throw new Exception("The CRC could not be matched during decompression of file \"" + Path.GetFileName(header.Name) + "\""); }
                 }
                 catch (Exception ex) { throw ex; }
             }
